@@ -1,0 +1,6 @@
+namespace AlveRex.Api.Services;
+
+public interface INotificationSender
+{
+    Task<bool> SendAsync(string title, string body, string topic);
+}
