@@ -9,6 +9,8 @@ using Pomelo.EntityFrameworkCore.MySql.Infrastructure;
 
 namespace AlveRex.Api.Data.Migrations
 {
+    [DbContext(typeof(AppDbContext))]
+    [Migration("20260808165959_InitialMySql")]
     public partial class InitialMySql : Migration
     {
     }

@@ -1,0 +1,21 @@
+namespace AlveRex.Shared.Dtos;
+
+public record CategoryDto(int Id, string Name, string? IconUrl, int Order, bool IsActive);
+public record CategoryUpsertDto(string Name, string? IconUrl, int Order, bool IsActive);
+public record MovieSourceDto(int Id, string Label, string StreamUrl, string StreamType, string? SubtitleUrl, int Order, bool IsActive, PlaybackProfileDto Playback);
+public record MovieSourceUpsertDto(string Label, string StreamUrl, string StreamType, string? SubtitleUrl, int Order, bool IsActive, PlaybackProfileDto Playback);
+public record MovieDto(int Id, string Title, string? PosterUrl, string? Description, int? ReleaseYear, int? DurationMinutes, int? CategoryId, int Order, bool IsActive, List<MovieSourceDto>? Sources);
+public record MovieUpsertDto(string Title, string? PosterUrl, string? Description, int? ReleaseYear, int? DurationMinutes, int? CategoryId, int Order, bool IsActive);
+public record SeriesDto(int Id, string Title, string? PosterUrl, string? Description, int? CategoryId, int Order, bool IsActive);
+public record SeriesUpsertDto(string Title, string? PosterUrl, string? Description, int? CategoryId, int Order, bool IsActive);
+public record EpisodeSourceDto(int Id, string Label, string StreamUrl, string StreamType, string? SubtitleUrl, int Order, bool IsActive, PlaybackProfileDto Playback);
+public record EpisodeSourceUpsertDto(string Label, string StreamUrl, string StreamType, string? SubtitleUrl, int Order, bool IsActive, PlaybackProfileDto Playback);
+public record EpisodeDto(int Id, int SeriesId, int SeasonNumber, int EpisodeNumber, string Title, string? ThumbnailUrl, int? DurationMinutes, int Order, List<EpisodeSourceDto>? Sources);
+public record EpisodeUpsertDto(int SeasonNumber, int EpisodeNumber, string Title, string? ThumbnailUrl, int? DurationMinutes, int Order);
+public record ScreenDto(int Id, string Key, string Title, List<SectionDto> Sections);
+public record ScreenSummaryDto(int Id, string Key, string Title);
+public record SectionDto(int Id, string Type, int Order, string SettingsJson, bool IsActive, object? Payload);
+public record SectionAdminDto(int Id, string Type, int Order, string SettingsJson, bool IsActive);
+public record SectionUpsertDto(string Type, int Order, string SettingsJson, bool IsActive);
+public record ReorderItem(int SectionId, int Order);
+public record ReorderRequest(List<ReorderItem> Items);
