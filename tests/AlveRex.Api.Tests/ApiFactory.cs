@@ -20,7 +20,7 @@ public class ApiFactory : WebApplicationFactory<Program>
         builder.UseSetting("ConnectionStrings:Default", $"Server=127.0.0.1;Port=3306;Database={_database};User=alverex;Password=alverex");
         builder.UseSetting("Admin:Email", AdminEmail);
         builder.UseSetting("Admin:Password", AdminPassword);
-        builder.UseSetting("Admin:TwoFactorSecret", TwoFactorSecret);
+        if (TwoFactorSecret is not null) builder.UseSetting("Admin:TwoFactorSecret", TwoFactorSecret);
     }
 
     public T Db<T>(Func<AppDbContext, T> use)
