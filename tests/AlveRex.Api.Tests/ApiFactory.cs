@@ -49,3 +49,13 @@ public class TwoFactorApiFactory : ApiFactory
     public const string Secret = "JBSWY3DPEHPK3PXP";
     protected override string? TwoFactorSecret => Secret;
 }
+
+public static class HttpClientJson
+{
+    public static async Task<T> PostReadAsync<T>(this HttpClient client, string url, object body)
+    {
+        var response = await client.PostAsJsonAsync(url, body);
+        response.EnsureSuccessStatusCode();
+        return (await response.Content.ReadFromJsonAsync<T>())!;
+    }
+}

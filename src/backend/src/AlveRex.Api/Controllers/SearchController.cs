@@ -13,7 +13,7 @@ public class SearchController : ControllerBase
     public SearchController(AppDbContext db) { _db = db; }
 
     [HttpGet]
-    public async Task<ActionResult<SearchResultDto>> Search([FromQuery] string q)
+    public async Task<ActionResult<SearchResultDto>> Search([FromQuery] string? q)
     {
         if (string.IsNullOrWhiteSpace(q))
             return new SearchResultDto([], []);
