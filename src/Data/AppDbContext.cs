@@ -32,11 +32,8 @@ public class AppDbContext(DbContextOptions<AppDbContext> options) : DbContext(op
     protected override void OnModelCreating(ModelBuilder b)
     {
         b.Entity<ChannelSource>().OwnsOne(s => s.Playback);
-        b.Entity<ChannelSource>().Navigation(s => s.Playback).IsRequired();
         b.Entity<MovieSource>().OwnsOne(s => s.Playback);
-        b.Entity<MovieSource>().Navigation(s => s.Playback).IsRequired();
         b.Entity<EpisodeSource>().OwnsOne(s => s.Playback);
-        b.Entity<EpisodeSource>().Navigation(s => s.Playback).IsRequired();
         b.Entity<Episode>().HasOne<Series>().WithMany().HasForeignKey(e => e.SeriesId);
         b.Entity<SourceReport>().HasOne<ChannelSource>().WithMany().HasForeignKey(r => r.ChannelSourceId);
         b.Entity<AppSetting>().HasKey(s => s.Key);

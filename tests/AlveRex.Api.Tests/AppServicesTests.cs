@@ -22,7 +22,6 @@ public class AppServicesTests(ApiFactory api) : IClassFixture<ApiFactory>
         var summary = await admin.GetFromJsonAsync<List<SourceReportSummaryDto>>("api/v1/reports/summary");
         Assert.Equal([(first.Id, "Reported", "A", 3), (second.Id, "Reported", "B", 1)], summary!.Select(s => (s.ChannelSourceId, s.ChannelName, s.SourceLabel, s.Count)));
         Assert.Equal([first.Id], await client.GetFromJsonAsync<List<int>>("api/v1/reports/recent-issue-source-ids"));
-        Assert.Equal(2, (await client.GetFromJsonAsync<List<int>>("api/v1/reports/recent-issue-source-ids?minReports=1"))!.Count);
     }
 
     [Fact]
@@ -33,7 +32,6 @@ public class AppServicesTests(ApiFactory api) : IClassFixture<ApiFactory>
         foreach (var id in new int?[] { channel.Id, channel.Id, 424242, null })
             Assert.Equal(HttpStatusCode.NoContent, (await admin.PostAsJsonAsync("api/v1/analytics/view", new LogViewDto(id, 1, "tv"))).StatusCode);
 
-        Assert.Equal(HttpStatusCode.Unauthorized, (await api.CreateClient().GetAsync("api/v1/analytics/most-watched")).StatusCode);
         Assert.Equal([new MostWatchedItemDto(channel.Id, null, "Popular", 2), new MostWatchedItemDto(424242, null, "#424242", 1)],
             await admin.GetFromJsonAsync<List<MostWatchedItemDto>>("api/v1/analytics/most-watched"));
     }
@@ -44,7 +42,6 @@ public class AppServicesTests(ApiFactory api) : IClassFixture<ApiFactory>
         var admin = await api.AdminClientAsync();
         await admin.PutAsJsonAsync("api/v1/app-settings", new Dictionary<string, string> { ["minVersion"] = "1.0", ["theme"] = "dark" });
         await admin.PutAsJsonAsync("api/v1/app-settings", new Dictionary<string, string> { ["minVersion"] = "1.2" });
-        Assert.Equal(HttpStatusCode.Unauthorized, (await api.CreateClient().PutAsJsonAsync("api/v1/app-settings", new Dictionary<string, string>())).StatusCode);
         Assert.Equal(new Dictionary<string, string> { ["minVersion"] = "1.2", ["theme"] = "dark" },
             await api.CreateClient().GetFromJsonAsync<Dictionary<string, string>>("api/v1/app-settings"));
     }

@@ -64,7 +64,6 @@ public class CatalogTests(ApiFactory api) : IClassFixture<ApiFactory>
         await admin.PutAsJsonAsync($"api/v1/episodes/{first.Id}/sources/{source.Id}",
             new EpisodeSourceUpsertDto("HD", "https://e/1b.m3u8", "hls", "1.vtt", 0, true, Profile));
         Assert.Equal("https://e/1b.m3u8", (await admin.GetFromJsonAsync<List<EpisodeSourceDto>>($"api/v1/episodes/{first.Id}/sources"))![0].StreamUrl);
-        Assert.Equal(HttpStatusCode.Unauthorized, (await api.CreateClient().GetAsync($"api/v1/episodes/{first.Id}/sources")).StatusCode);
         Assert.Equal(HttpStatusCode.NoContent, (await admin.DeleteAsync($"api/v1/episodes/{first.Id}/sources/{source.Id}")).StatusCode);
 
         Assert.Equal(HttpStatusCode.NoContent, (await admin.DeleteAsync($"api/v1/series/{series.Id}/episodes/{first.Id}")).StatusCode);

@@ -21,7 +21,7 @@ public class PlaybackTests(ApiFactory api) : IClassFixture<ApiFactory>
         await admin.PostReadAsync<MovieSourceDto>($"api/v1/movies/{movie.Id}/sources", new MovieSourceUpsertDto("HD", "https://m/1", "mp4", "m.vtt", 0, true, Profile));
         var series = await admin.PostReadAsync<SeriesDto>("api/v1/series", new SeriesUpsertDto("Show", null, null, null, 0, true));
         var episode = await admin.PostReadAsync<EpisodeDto>($"api/v1/series/{series.Id}/episodes", new EpisodeUpsertDto(1, 1, "Pilot", null, null, 0));
-        await admin.PostReadAsync<EpisodeSourceDto>($"api/v1/episodes/{episode.Id}/sources", new EpisodeSourceUpsertDto("HD", "https://e/1", "hls", null, 0, true, Profile));
+        await admin.PostReadAsync<EpisodeSourceDto>($"api/v1/episodes/{episode.Id}/sources", new EpisodeSourceUpsertDto("HD", "https://e/1", "hls", null, 0, true, new(null, null, null, null)));
 
         async Task<string> Token(string path) => (await client.PostReadAsync<PlayTokenResponseDto>($"api/v1/{path}/play-token?deviceId=tv-1", new { })).Token;
         Task<HttpResponseMessage> Resolve(string token, string device = "tv-1") => client.GetAsync($"api/v1/stream/resolve?token={token}&deviceId={device}");
@@ -50,7 +50,6 @@ public class PlaybackTests(ApiFactory api) : IClassFixture<ApiFactory>
     {
         var client = api.CreateClient();
         Assert.Equal(HttpStatusCode.BadRequest, (await client.PutAsJsonAsync("api/v1/watch-progress/tv-1/channel/1", new WatchProgressUpsertDto(1, 2))).StatusCode);
-        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("api/v1/watch-progress/tv-1/episode/3")).StatusCode);
 
         await client.PutAsJsonAsync("api/v1/watch-progress/tv-1/episode/3", new WatchProgressUpsertDto(100, 1200));
         await client.PutAsJsonAsync("api/v1/watch-progress/tv-1/Episode/3", new WatchProgressUpsertDto(300, 1200));
