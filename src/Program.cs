@@ -22,7 +22,6 @@ builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme)
         ValidateAudience = false,
         IssuerSigningKey = tokens.Key
     });
-builder.Services.AddAuthorization();
 
 var app = builder.Build();
 
