@@ -75,14 +75,14 @@ public class StreamController : ControllerBase
 
     private async Task<ActionResult<PlayRequestDto>> ResolveChannelAsync(int id)
     {
-        var ct = await _db.Channels.Include(c => c.Sources).FirstOrDefaultAsync(c => c.Id == id);
-        if (ct is null) return NotFound();
-        var sources = ct.Sources.Where(s => s.IsActive)
+        var channel = await _db.Channels.Include(c => c.Sources).FirstOrDefaultAsync(c => c.Id == id);
+        if (channel is null) return NotFound();
+        var sources = channel.Sources.Where(s => s.IsActive)
             .OrderBy(s => s.Order)
             .Select(s => new PlaySourceDto(s.Label, s.StreamUrl, s.StreamType,
                 new PlaybackProfileDto(s.Playback.UserAgent, s.Playback.Referer, s.Playback.Origin, s.Playback.CustomHeadersJson), null))
             .ToList();
-        return new PlayRequestDto(ct.Name, sources, IsVod: false, StartPositionSeconds: 0, "Channel", ct.Id);
+        return new PlayRequestDto(channel.Name, sources, IsVod: false, StartPositionSeconds: 0, "Channel", channel.Id);
     }
 
     private async Task<ActionResult<PlayRequestDto>> ResolveMovieAsync(int id)
