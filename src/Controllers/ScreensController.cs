@@ -77,11 +77,11 @@ public class ScreensController : ControllerBase
                 SectionType.SeriesGrid => (await SeriesQuery(settings)
                     .Take(Limit(settings))
                     .ToListAsync())
-                    .Select(c => new SeriesDto(c.Id, c.Title, c.PosterUrl, c.Description, c.CategoryId, c.Order, c.IsActive))
+                    .Select(s => new SeriesDto(s.Id, s.Title, s.PosterUrl, s.Description, s.CategoryId, s.Order, s.IsActive))
                     .ToList(),
 
                 SectionType.ContinueWatching => string.IsNullOrEmpty(deviceId)
-                    ? (object)new List<object>()
+                    ? new List<object>()
                     : (await _db.WatchProgresses
                         .Where(w => w.DeviceId == deviceId)
                         .OrderByDescending(w => w.LastWatchedAt)
