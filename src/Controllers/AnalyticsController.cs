@@ -37,7 +37,6 @@ public class AnalyticsController : ControllerBase
         var channelNames = await _db.Channels.Where(c => channelIds.Contains(c.Id))
             .ToDictionaryAsync(c => c.Id, c => c.Name);
 
-        var result = topViews.Select(c => new MostWatchedItemDto(c.ChannelId, null, channelNames.GetValueOrDefault(c.ChannelId!.Value, $"#{c.ChannelId}"), c.Count)).ToList();
-        return result;
+        return topViews.Select(c => new MostWatchedItemDto(c.ChannelId, null, channelNames.GetValueOrDefault(c.ChannelId!.Value, $"#{c.ChannelId}"), c.Count)).ToList();
     }
 }
